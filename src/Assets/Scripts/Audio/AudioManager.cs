@@ -101,7 +101,7 @@ namespace Assets.Scripts.Audio
             SetMusicVolume(value01, save: true);
         }
 
-        private void SetMusicVolume(float value01, bool save)
+        public void SetMusicVolume(float value01, bool save)
         {
             value01 = Mathf.Clamp01(value01);
             CurrentVolume01 = value01;

@@ -47,7 +47,8 @@ namespace Assets.Scripts.Configuration
                     break;
 
                 case DisplayMode.Windowed:
-                    Screen.fullScreenMode = FullScreenMode.Windowed;
+                    var (w, h) = GetSavedWindowedSnapshot();
+                    Screen.SetResolution(w, h, FullScreenMode.Windowed);
                     break;
             }
         }

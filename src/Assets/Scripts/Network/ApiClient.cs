@@ -130,8 +130,8 @@ namespace Assets.Scripts.Network
                     }
                     else
                     {
-                        // fallback bucket: treat as server-side problem by default
-                        result.ErrorCode = "error_server";
+                        // fallback bucket: the key for the status, e.g. 401 or 403
+                        result.ErrorCode = Common.HttpUtils.MapResponseCodeToErrorKey(webRequest.responseCode);
                     }
                 }
             }

@@ -257,9 +257,9 @@ namespace Assets.Scripts.UserInterface.Lobby
                        volumeSlider.pickingMode = PickingMode.Position;
 
                        float savedMusic = PlayerPrefs.GetFloat("settings.music", -1f);
-                       // A missing saved value (read as -1) falls back to 0.1; saved values are
-                       // clamped into 0..1.
-                       float initialVolume = savedMusic < 0f ? 0.1f : Mathf.Clamp01(savedMusic);
+                       // A missing saved value (read as -1) falls back to AudioManager's default;
+                       // saved values are clamped into 0..1.
+                       float initialVolume = savedMusic < 0f ? AudioManager.DefaultVolume : Mathf.Clamp01(savedMusic);
                        pendingVolumeValue = initialVolume;
                        volumeSlider.SetValueWithoutNotify(initialVolume);
 
@@ -276,7 +276,7 @@ namespace Assets.Scripts.UserInterface.Lobby
                            var managerInstance = AudioManager.Instance != null ? AudioManager.Instance : FindFirstObjectByType<AudioManager>();
                            if (managerInstance != null)
                            {
-                               managerInstance.SetMusicVolume(pendingVolumeValue);
+                               managerInstance.SetMusicVolume(pendingVolumeValue, save: false);
                            }
                        });
                    }
