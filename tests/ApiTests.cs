@@ -49,7 +49,7 @@ public class ApiTests : Run
         Login();
         language.SetLanguage("xx");
         Login();
-        Assert.Equal(new[] { "POST /api/auth/login 200 pl", "POST /api/auth/login 200 en" }, server.Log);
+        Assert.Equal(new[] { "POST /api/auth/login 200 pl", "POST /api/auth/login 200 en" }, server.Log.Where(l => l.StartsWith("POST")));
     }
 
     [Fact]

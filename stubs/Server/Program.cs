@@ -126,6 +126,7 @@ public sealed class StubServer : IDisposable
                 me.Y = (int)message["y"];
                 await Broadcast(new { type = "player-moved", id = me.Id, x = me.X, y = me.Y });
             }
+            await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
         }
         catch (Exception e) when (e is WebSocketException || e is JsonException || e is InvalidOperationException || e is FormatException)
         {
