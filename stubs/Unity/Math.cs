@@ -27,7 +27,7 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public static readonly Vector3 forward = new Vector3(0, 0, 1), up = new Vector3(0, 1, 0);
+        public static readonly Vector3 forward = new Vector3(0, 0, 1);
 
         public float sqrMagnitude => x * x + y * y + z * z;
 

@@ -50,7 +50,7 @@ namespace UnityEngine.UIElements
             children.Add(child);
         }
 
-        public void Clear() => children.Clear();
+        internal void Clear() => children.Clear();
 
         public void SetEnabled(bool value) => enabledSelf = value;
 
@@ -88,7 +88,7 @@ namespace UnityEngine.UIElements
 
     public class ChangeEvent<T>
     {
-        public T previousValue, newValue;
+        public T newValue;
     }
 
     public class BaseField<T> : VisualElement
@@ -102,9 +102,8 @@ namespace UnityEngine.UIElements
             set
             {
                 if (Equals(current, value)) return;
-                var e = new ChangeEvent<T> { previousValue = current, newValue = value };
                 current = value;
-                changed?.Invoke(e);
+                changed?.Invoke(new ChangeEvent<T> { newValue = value });
             }
         }
 
