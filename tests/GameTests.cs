@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Linq;
 using System.Net.WebSockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Assets.Scripts.Common;
 using Assets.Scripts.Configuration;
@@ -58,10 +59,10 @@ public class GameTests : Run
         Frame(6);
         Mouse.current.leftButton.isPressed = false;
         Until(() => other.Moves() == 1);
-        Frame(300);
+        Until(() => player.transform.position.Equals(other.LastMove));
         Assert.True(other.LastMove.z > 0);
-        Assert.Equal(other.LastMove, player.transform.position);
         Assert.True(player.transform.forward.z > 0.99f);
+        Thread.Sleep(100);
         Assert.Equal(1, other.Moves());
     }
 

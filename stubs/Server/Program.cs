@@ -111,7 +111,7 @@ public sealed class StubServer : IDisposable
             lock (characters) character = characters.FirstOrDefault(c => c.accountId == account && c.characterId.ToString() == (string)join?["characterId"]);
             if ((string)join?["type"] != "join" || character == null)
             {
-                await socket.CloseAsync(WebSocketCloseStatus.PolicyViolation, "bad join", CancellationToken.None);
+                await socket.CloseOutputAsync(WebSocketCloseStatus.PolicyViolation, "bad join", CancellationToken.None);
                 return;
             }
             me = new Player(Guid.NewGuid(), character.name, socket);
