@@ -46,7 +46,6 @@ namespace UnityEngine.Networking
                 else if (message.Content != null) message.Content.Headers.ContentType = MediaTypeHeaderValue.Parse(value);
             }
             using var cancel = new CancellationTokenSource(timeout > 0 ? TimeSpan.FromSeconds(timeout) : Timeout.InfiniteTimeSpan);
-            result = Result.InProgress;
             try
             {
                 using var response = await client.SendAsync(message, cancel.Token).ConfigureAwait(false);

@@ -9,7 +9,7 @@ namespace UnityEngine.UIElements
 {
     public enum DisplayStyle { Flex, None }
 
-    public enum FlexDirection { Column, Row }
+    public enum FlexDirection { Row }
 
     public enum Align { Center }
 
@@ -29,6 +29,7 @@ namespace UnityEngine.UIElements
     public class VisualElement
     {
         private readonly List<VisualElement> children = new List<VisualElement>();
+        private bool enabledSelf = true;
 
         public string name;
         public PickingMode pickingMode;
@@ -37,8 +38,6 @@ namespace UnityEngine.UIElements
         public Style style { get; } = new Style();
 
         public VisualElement parent { get; private set; }
-
-        public bool enabledSelf { get; private set; } = true;
 
         public bool enabledInHierarchy => enabledSelf && (parent == null || parent.enabledInHierarchy);
 
