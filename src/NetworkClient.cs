@@ -241,4 +241,9 @@ public class NetworkClient : MonoBehaviour
     {
         await websocket.Close();
     }
+
+    private async void OnDestroy()
+    {
+        if (websocket != null) await websocket.Close();
+    }
 }

@@ -43,7 +43,7 @@ public class MenuTests : Run
         Engine.Reset();
         Load(SceneNames.MainMenu);
         Assert.Equal(0.4f, Object.FindFirstObjectByType<AudioSource>().volume);
-        Assert.Equal(0.4f, AudioListener.volume);
+        Assert.Equal(1f, AudioListener.volume);
     }
 
     [Fact]

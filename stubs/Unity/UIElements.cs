@@ -153,16 +153,18 @@ namespace UnityEngine.UIElements
             get => selected;
             set
             {
+                if (value == selected) return;
                 selected = value;
                 selectionChanged?.Invoke(value >= 0 && value < itemsSource.Count ? new[] { itemsSource[value] } : new object[0]);
             }
         }
 
-        // One row a source item, made and bound anew; the selection is cleared.
+        public void ClearSelection() => selectedIndex = -1;
+
+        // One row a source item, made and bound anew; the selection is kept.
         public void Rebuild()
         {
             Clear();
-            selected = -1;
             for (int i = 0; i < itemsSource.Count; i++)
             {
                 var row = makeItem();

@@ -109,14 +109,13 @@ namespace Assets.Scripts.Audio
             // dB mapping; keep effectively silent at 0.
             float db = Mathf.Log10(Mathf.Max(0.0001f, value01)) * 20f;
 
+            bool mixerSet = false;
             if (mixer != null && !string.IsNullOrEmpty(musicParam))
-                mixer.SetFloat(musicParam, db);
+                mixerSet = mixer.SetFloat(musicParam, db);
 
-            // Fallback path (no mixer assigned) or extra safety:
-            if (musicSource != null)
+            // Fallback path (no mixer parameter set), so the volume is applied once:
+            if (musicSource != null && !mixerSet)
                 musicSource.volume = CurrentVolume01;
-
-            AudioListener.volume = CurrentVolume01;
 
             if (save)
             {

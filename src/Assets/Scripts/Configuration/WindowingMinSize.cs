@@ -88,7 +88,8 @@ namespace Assets.Scripts.Configuration
             DontDestroyOnLoad(gameObject);
             instance = this;
 
-            windowProcedureDelegateInstance = new WindowProcedureDelegate(WindowProcedure);
+            // Kept once: a hooked window still calls the first delegate.
+            windowProcedureDelegateInstance ??= new WindowProcedureDelegate(WindowProcedure);
 
             StartCoroutine(EnsureHookCoroutine());
         }

@@ -374,9 +374,10 @@ namespace Assets.Scripts.UserInterface.Lobby
                     characters.AddRange(result.Data);
                 }
                 characterListView?.Rebuild();
-                // Selection is cleared because the rebuilt list may no longer contain the
-                // previously selected character.
+                // Selection is cleared, in the view too, because the rebuilt list may no longer
+                // contain the previously selected character.
                 selectedCharacter = null;
+                characterListView?.ClearSelection();
                 UpdateCharacterSelectionButtons(false);
             });
         }
