@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.Audio;
+using Assets.Scripts.Common;
 using Assets.Scripts.Configuration;
 using Assets.Scripts.Core;
 using Assets.Scripts.Enums;
@@ -256,7 +257,7 @@ namespace Assets.Scripts.UserInterface.Lobby
                        volumeSlider.focusable = true;
                        volumeSlider.pickingMode = PickingMode.Position;
 
-                       float savedMusic = PlayerPrefs.GetFloat("settings.music", -1f);
+                       float savedMusic = PlayerPrefs.GetFloat(AudioManager.PrefMusic, -1f);
                        // A missing saved value (read as -1) falls back to AudioManager's default;
                        // saved values are clamped into 0..1.
                        float initialVolume = savedMusic < 0f ? AudioManager.DefaultVolume : Mathf.Clamp01(savedMusic);
@@ -341,7 +342,7 @@ namespace Assets.Scripts.UserInterface.Lobby
             // Clamped to 0..2 to match the three display modes in the dropdown.
             var displayMode = (DisplayMode)Mathf.Clamp(displayModeDropdown != null
                 ? displayModeDropdown.index
-                : PlayerPrefs.GetInt("pref_display_mode_v1", 1), 0, 2);
+                : PlayerPrefs.GetInt(Windowing.PreferenceDisplayMode, 1), 0, 2);
 
             if (AudioManager.Instance != null)
             {
@@ -350,10 +351,10 @@ namespace Assets.Scripts.UserInterface.Lobby
             else
             {
                 // Written directly only when no AudioManager is present to record it.
-                PlayerPrefs.SetFloat("settings.music", Mathf.Clamp01(pendingVolumeValue));
+                PlayerPrefs.SetFloat(AudioManager.PrefMusic, Mathf.Clamp01(pendingVolumeValue));
             }
             Windowing.SetMode(displayMode);
-            PlayerPrefs.SetInt("pref_display_mode_v1", (int)displayMode);
+            PlayerPrefs.SetInt(Windowing.PreferenceDisplayMode, (int)displayMode);
 
             int fpsIndex = fpsDropdown != null ? fpsDropdown.index : PlayerPrefs.GetInt(PrefFpsCap, 2);
             PlayerPrefs.SetInt(PrefFpsCap, fpsIndex);
@@ -413,7 +414,7 @@ namespace Assets.Scripts.UserInterface.Lobby
             var go = uiDocument ? uiDocument.gameObject : null;
             // The lobby document is destroyed before the game scene loads.
             if (go) Destroy(go);
-            SceneManager.LoadScene("Game");
+            SceneManager.LoadScene(SceneNames.Game);
             
         }
 
