@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.Configuration;
+using Assets.Scripts.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NativeWebSocket;
@@ -24,11 +25,11 @@ public class NetworkClient : MonoBehaviour
     private readonly Dictionary<Guid, GameObject> playersById = new Dictionary<Guid, GameObject>();
     private readonly Dictionary<Guid, Vector3> targetPositionsById = new Dictionary<Guid, Vector3>();
     private Guid localPlayerId;
+    private float lastSentMoveTime = 0f;
+
     /// <summary>
     /// Server x and y are whole numbers; y maps to world z, the ground plane.
     /// </summary>
-    private float lastSentMoveTime = 0f;
-
     [System.Serializable]
     private class MovePayload
     {
@@ -80,7 +81,7 @@ public class NetworkClient : MonoBehaviour
         websocket.OnOpen += () =>
         {
             // Send authenticated join once connected
-            SendJoin(Assets.Scripts.Core.GameBootstrap.Jwt, Assets.Scripts.Core.GameBootstrap.SelectedCharacterId);
+            SendJoin(GameBootstrap.Jwt, GameBootstrap.SelectedCharacterId);
         };
 
         websocket.OnError += (errorMessage) =>
@@ -129,10 +130,9 @@ public class NetworkClient : MonoBehaviour
                 int posX = (int)(msg["x"] ?? 0);
                 int posY = (int)(msg["y"] ?? 0);
                 Vector3 spawnPos = new Vector3(posX, 0, posY);
-                GameObject playerObj;
                 // A spawn for an already known id keeps the existing object and its target but
                 // still refreshes the nickname.
-                if (!playersById.TryGetValue(id, out playerObj))
+                if (!playersById.TryGetValue(id, out GameObject playerObj))
                 {
                     playerObj = Instantiate(playerPrefab, spawnPos, Quaternion.identity);
                     playersById[id] = playerObj;
@@ -152,10 +152,7 @@ public class NetworkClient : MonoBehaviour
                 // object.
                 if (playersById.ContainsKey(id))
                 {
-                    int posX = (int)(msg["x"] ?? 0);
-                    int posY = (int)(msg["y"] ?? 0);
-                    Vector3 pos = new Vector3(posX, 0, posY);
-                    targetPositionsById[id] = pos;
+                    targetPositionsById[id] = new Vector3((int)(msg["x"] ?? 0), 0, (int)(msg["y"] ?? 0));
                 }
             }
             else if (type == "player-disconnected")
@@ -184,16 +181,14 @@ public class NetworkClient : MonoBehaviour
         foreach (var kvp in playersById)
         {
             Vector3 currentPos = kvp.Value.transform.position;
-            Vector3 targetPos;
 
-            if (targetPositionsById.TryGetValue(kvp.Key, out targetPos))
+            if (targetPositionsById.TryGetValue(kvp.Key, out Vector3 targetPos))
             {
                 // Move towards target
-                Vector3 newPos = Vector3.MoveTowards(currentPos, targetPos, moveSpeed * Time.deltaTime);
-                kvp.Value.transform.position = newPos;
+                kvp.Value.transform.position = Vector3.MoveTowards(currentPos, targetPos, moveSpeed * Time.deltaTime);
 
                 // Rotate towards movement direction
-                Vector3 direction = (targetPos - currentPos);
+                Vector3 direction = targetPos - currentPos;
                 direction.y = 0;
 
                 // Skips rotation when almost at the target, where LookRotation of a near-zero
