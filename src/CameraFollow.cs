@@ -35,9 +35,9 @@ public class CameraFollow : MonoBehaviour
         }
 
         // Defaults if inspector values not set
-        if (pitch == 0f) pitch = 45f;
         // A zero inspector value is treated as unset, so a deliberate zero pitch cannot be kept;
         // it becomes 45.
+        if (pitch == 0f) pitch = 45f;
         if (yaw == 0f) yaw = 0f;
         if (roll == 0f) roll = 0f;
         if (distance <= 0f) distance = 32f;
